@@ -327,7 +327,7 @@ namespace Pma5110Keyfob.UsbCommunication
 
 		private void CloseTda5230Device(Tda5230Device masterBoard, bool remove)
 		{
-			masterBoard.Dispose();
+			((IDisposable)masterBoard).Dispose();
 			if (remove)
 				connectedBoards.Remove(masterBoard);
 			// Handlers receive a board that is already disposed.
