@@ -361,34 +361,33 @@ static int play_line(void)
 
 /*
  * Sets the event handed to FT_SetEventNotification. Under Mono it is a Mono wait handle, set by
- * calling System.Threading.NativeEventCalls.SetEvent_internal through Mono's embedding API.
+ * calling System.Threading.NativeEventCalls.SetEvent_internal through Mono's embedding API. It runs
+ * on a thread of its own that ends after the call, so no thread of the stand-in stays known to Mono
+ * (Mono would wait for it when it collects garbage or shuts down).
  */
-static void set_event(void *handle)
+static void *set_event(void *handle)
 {
-    static void *method;
-    static void *(*invoke)(void *, void *, void **, void **);
-    if (method == NULL)
+    void *(*root_domain)(void) = dlsym(RTLD_DEFAULT, "mono_get_root_domain");
+    void *(*attach)(void *) = dlsym(RTLD_DEFAULT, "mono_thread_attach");
+    void (*detach)(void *) = dlsym(RTLD_DEFAULT, "mono_thread_detach");
+    void *(*corlib)(void) = dlsym(RTLD_DEFAULT, "mono_get_corlib");
+    void *(*class_from_name)(void *, const char *, const char *) = dlsym(RTLD_DEFAULT, "mono_class_from_name");
+    void *(*method_from_name)(void *, const char *, int) = dlsym(RTLD_DEFAULT, "mono_class_get_method_from_name");
+    void *(*invoke)(void *, void *, void **, void **) = dlsym(RTLD_DEFAULT, "mono_runtime_invoke");
+    if (root_domain == NULL || attach == NULL || detach == NULL || corlib == NULL || class_from_name == NULL
+        || method_from_name == NULL || invoke == NULL)
     {
-        void *(*root_domain)(void) = dlsym(RTLD_DEFAULT, "mono_get_root_domain");
-        void *(*attach)(void *) = dlsym(RTLD_DEFAULT, "mono_thread_attach");
-        void *(*corlib)(void) = dlsym(RTLD_DEFAULT, "mono_get_corlib");
-        void *(*class_from_name)(void *, const char *, const char *) = dlsym(RTLD_DEFAULT, "mono_class_from_name");
-        void *(*method_from_name)(void *, const char *, int) = dlsym(RTLD_DEFAULT, "mono_class_get_method_from_name");
-        invoke = dlsym(RTLD_DEFAULT, "mono_runtime_invoke");
-        if (root_domain == NULL || attach == NULL || corlib == NULL || class_from_name == NULL
-            || method_from_name == NULL || invoke == NULL)
-        {
-            return;
-        }
-        attach(root_domain());
-        method = method_from_name(class_from_name(corlib(), "System.Threading", "NativeEventCalls"), "SetEvent_internal", 1);
-        if (method == NULL)
-        {
-            return;
-        }
+        return NULL;
     }
+    void *thread = attach(root_domain());
+    void *method = method_from_name(class_from_name(corlib(), "System.Threading", "NativeEventCalls"), "SetEvent_internal", 1);
     void *args[1] = { &handle };
-    invoke(method, NULL, args, NULL);
+    if (method != NULL)
+    {
+        invoke(method, NULL, args, NULL);
+    }
+    detach(thread);
+    return NULL;
 }
 
 /* the stand-in's own thread: delivers port B's replies and plays the script */
@@ -413,9 +412,10 @@ static void *worker(void *argument)
         }
         void *handle = event;
         pthread_mutex_unlock(&mutex);
-        if (received && handle != NULL)
+        pthread_t thread;
+        if (received && handle != NULL && pthread_create(&thread, NULL, set_event, handle) == 0)
         {
-            set_event(handle);
+            pthread_join(thread, NULL);
         }
     }
     return NULL;
