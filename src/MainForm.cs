@@ -7,7 +7,6 @@
 namespace Pma5110Keyfob
 {
     using System;
-    using System.ComponentModel;
     using System.Windows.Forms;
     using Pma5110Keyfob.Properties;
     using Pma5110Keyfob.UsbCommunication;
@@ -15,7 +14,6 @@ namespace Pma5110Keyfob
     internal class MainForm : Form
     {
         // Fields
-        private IContainer components;
         private PictureControl pictureControl;
         private LedControl receiverLed;
         private LedControl keyLed;
@@ -159,15 +157,6 @@ namespace Pma5110Keyfob
             {
                 aboutBox.ShowDialog(this);
             }
-        }
-
-        protected override void Dispose(bool disposing)
-        {
-            if(disposing && (this.components != null))
-            {
-                this.components.Dispose();
-            }
-            base.Dispose(disposing);
         }
 
         private void InitializeComponent()
