@@ -135,7 +135,8 @@ namespace Pma5110Keyfob.Tests
         [Fact]
         public void TheKeyLedFollowsTheKeyOnTheUwLinkBoard()
         {
-            this.Open(Board.UwLink, "key 00 11 22 33 44 55 66 77 88 99 aa bb cc dd ee ff", "nokey");
+            // Two telegrams keep the key in for a while.
+            this.Open(Board.UwLink, "key 00 11 22 33 44 55 66 77 88 99 aa bb cc dd ee ff", "fob 01 10 14", "fob 01 10 14", "nokey");
             LedControl keyLed = this.Find<LedControl>("keyLed");
 
             Assert.True(Board.Until(() => keyLed.LedState == LedState.On));
