@@ -86,7 +86,8 @@ static double pendingDue;
 static void *event;
 static FILE *script;
 static double nextLine;
-static int workerStarted;
+static pthread_t workerThread;
+static int workerRunning;
 
 static double now(void)
 {
@@ -390,7 +391,7 @@ static void *set_event(void *handle)
     return NULL;
 }
 
-/* the stand-in's own thread: delivers port B's replies and plays the script */
+/* the stand-in's own thread, while port B is open: delivers port B's replies and plays the script */
 static void *worker(void *argument)
 {
     (void)argument;
@@ -398,6 +399,11 @@ static void *worker(void *argument)
     {
         usleep(2000);
         pthread_mutex_lock(&mutex);
+        if (!workerRunning)
+        {
+            pthread_mutex_unlock(&mutex);
+            break;
+        }
         int received = 0;
         if (pendingLength > 0 && now() >= pendingDue)
         {
@@ -419,6 +425,26 @@ static void *worker(void *argument)
         }
     }
     return NULL;
+}
+
+/* ends the worker and waits for it, when port B closes and when the library is unloaded */
+static void stop_worker(void)
+{
+    pthread_mutex_lock(&mutex);
+    int running = workerRunning;
+    pthread_t thread = workerThread;
+    workerRunning = 0;
+    event = NULL;
+    pthread_mutex_unlock(&mutex);
+    if (running)
+    {
+        pthread_join(thread, NULL);
+    }
+}
+
+__attribute__((destructor)) static void unload(void)
+{
+    stop_worker();
 }
 
 FT_STATUS FT_CreateDeviceInfoList(DWORD *numDevs)
@@ -486,7 +512,6 @@ FT_STATUS FT_Close(void *handle)
     Port *port = port_of(handle);
     if (port == &ports[1])
     {
-        event = NULL;
         pendingLength = 0;
         if (script != NULL)
         {
@@ -500,6 +525,10 @@ FT_STATUS FT_Close(void *handle)
         port->rxLength = 0;
     }
     pthread_mutex_unlock(&mutex);
+    if (port == &ports[1])
+    {
+        stop_worker();
+    }
     return port != NULL ? FT_OK : FT_INVALID_HANDLE;
 }
 
@@ -534,7 +563,6 @@ FT_STATUS FT_Purge(void *handle, DWORD mask)
 
 FT_STATUS FT_SetEventNotification(void *handle, DWORD mask, void *eventHandle)
 {
-    pthread_t thread;
     pthread_mutex_lock(&mutex);
     Port *port = port_of(handle);
     if (port == &ports[1])
@@ -547,10 +575,9 @@ FT_STATUS FT_SetEventNotification(void *handle, DWORD mask, void *eventHandle)
         }
         script = path != NULL && *path != 0 ? fopen(path, "r") : NULL;
         nextLine = now() + LINE_INTERVAL;
-        if (!workerStarted && pthread_create(&thread, NULL, worker, NULL) == 0)
+        if (!workerRunning && pthread_create(&workerThread, NULL, worker, NULL) == 0)
         {
-            pthread_detach(thread);
-            workerStarted = 1;
+            workerRunning = 1;
         }
     }
     pthread_mutex_unlock(&mutex);
