@@ -361,6 +361,29 @@ static int play_line(void)
 }
 
 /*
+ * Mono's embedding API, looked up once when the worker starts, so that setting an event takes no
+ * loader lock (dlclose holds it while it waits for the worker).
+ */
+static void *(*root_domain)(void);
+static void *(*attach)(void *);
+static void (*detach)(void *);
+static void *(*corlib)(void);
+static void *(*class_from_name)(void *, const char *, const char *);
+static void *(*method_from_name)(void *, const char *, int);
+static void *(*invoke)(void *, void *, void **, void **);
+
+static void find_mono(void)
+{
+    root_domain = dlsym(RTLD_DEFAULT, "mono_get_root_domain");
+    attach = dlsym(RTLD_DEFAULT, "mono_thread_attach");
+    detach = dlsym(RTLD_DEFAULT, "mono_thread_detach");
+    corlib = dlsym(RTLD_DEFAULT, "mono_get_corlib");
+    class_from_name = dlsym(RTLD_DEFAULT, "mono_class_from_name");
+    method_from_name = dlsym(RTLD_DEFAULT, "mono_class_get_method_from_name");
+    invoke = dlsym(RTLD_DEFAULT, "mono_runtime_invoke");
+}
+
+/*
  * Sets the event handed to FT_SetEventNotification. Under Mono it is a Mono wait handle, set by
  * calling System.Threading.NativeEventCalls.SetEvent_internal through Mono's embedding API. It runs
  * on a thread of its own that ends after the call, so no thread of the stand-in stays known to Mono
@@ -368,13 +391,6 @@ static int play_line(void)
  */
 static void *set_event(void *handle)
 {
-    void *(*root_domain)(void) = dlsym(RTLD_DEFAULT, "mono_get_root_domain");
-    void *(*attach)(void *) = dlsym(RTLD_DEFAULT, "mono_thread_attach");
-    void (*detach)(void *) = dlsym(RTLD_DEFAULT, "mono_thread_detach");
-    void *(*corlib)(void) = dlsym(RTLD_DEFAULT, "mono_get_corlib");
-    void *(*class_from_name)(void *, const char *, const char *) = dlsym(RTLD_DEFAULT, "mono_class_from_name");
-    void *(*method_from_name)(void *, const char *, int) = dlsym(RTLD_DEFAULT, "mono_class_get_method_from_name");
-    void *(*invoke)(void *, void *, void **, void **) = dlsym(RTLD_DEFAULT, "mono_runtime_invoke");
     if (root_domain == NULL || attach == NULL || detach == NULL || corlib == NULL || class_from_name == NULL
         || method_from_name == NULL || invoke == NULL)
     {
@@ -395,6 +411,7 @@ static void *set_event(void *handle)
 static void *worker(void *argument)
 {
     (void)argument;
+    find_mono();
     for (;;)
     {
         usleep(2000);
