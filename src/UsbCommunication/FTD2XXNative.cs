@@ -76,7 +76,8 @@ namespace Pma5110Keyfob.UsbCommunication
         [Flags]
         public enum FT_OpenExFlags : uint
         {
-            FT_OPEN_BY_SERIAL_NUMBER = 1
+            FT_OPEN_BY_SERIAL_NUMBER = 1,
+            FT_OPEN_BY_LOCATION = 4
         }
 
         [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Ansi)]
@@ -101,6 +102,9 @@ namespace Pma5110Keyfob.UsbCommunication
 
         [DllImport(Library, CharSet = CharSet.Ansi)]
         public static extern FT_STATUS FT_OpenEx(string arg, FT_OpenExFlags flags, out IntPtr handle);
+
+        [DllImport(Library)]
+        public static extern FT_STATUS FT_OpenEx(IntPtr arg, FT_OpenExFlags flags, out IntPtr handle);
 
         [DllImport(Library)]
         public static extern FT_STATUS FT_Close(IntPtr handle);

@@ -13,7 +13,8 @@ namespace Pma5110Keyfob.UsbCommunication
         /// <summary>
         /// Returns one device per adapter. Both the A and B nodes pass the checks. The first one
         /// seen creates the device, and the second is skipped because its normalized serial is
-        /// already present. An empty node list gives an empty array.
+        /// already present. One-letter serials all normalize to an empty string, so each such
+        /// adapter is created from its A node alone. An empty node list gives an empty array.
         /// </summary>
         public static Ft2232Device[] GetConnectedDevices ()
         {
@@ -24,7 +25,7 @@ namespace Pma5110Keyfob.UsbCommunication
             {
                 if (CheckNode(node) && IndexOfPartnerNode(node, nodes) != -1)
                 {
-                    if (Contains(devices, NormalizeSerialNumber(node.SerialNumber)) == false)
+                    if (node.SerialNumber.Length == 1 ? IsPortA(node) : Contains(devices, NormalizeSerialNumber(node.SerialNumber)) == false)
                     {
                         devices.Add(CreateDevice(node));
                     }

@@ -29,9 +29,10 @@ namespace Pma5110Keyfob.UsbCommunication
         private bool isUwLinkBoard;
         private object syncRoot = new object();
         /// <summary>
-        /// Single reply slot shared by all commands. HandleCommand fills response and then sets
-        /// this event. The waiting command checks the reply type, so a reply to a different command
-        /// is rejected.
+        /// Single reply slot shared by all commands. Each command resets this event before it
+        /// writes, so a late reply to an earlier command that gave up is not taken for its own.
+        /// HandleCommand fills response and then sets the event. The waiting command checks the
+        /// reply type, so a reply to a different command is rejected.
         /// </summary>
         private AutoResetEvent responseAvailable = new AutoResetEvent(false);
         private CommandResponse response;
@@ -244,13 +245,16 @@ namespace Pma5110Keyfob.UsbCommunication
             {
                 if (isOpen)
                 {
-                    // The thread is not joined. It stops at its next loop check, and its
-                    // one-second wait keeps a silent port from delaying that check. Exceptions
+                    // The thread is woken and joined before the ports close, so it never reads a
+                    // closed port and never runs beside the thread of a later Open. Exceptions
                     // here are discarded, so Close does not throw.
                     this.isRunning = false;
+                    this.dataAvailableEvent.Set();
+                    this.interruptThread.Join();
                     this.interruptThread = null;
                     this.ClosePortA();
                     this.ClosePortB();
+                    this.dataAvailableEvent.Close();
                     this.isOpen = false;
                 }
             }
@@ -270,7 +274,16 @@ namespace Pma5110Keyfob.UsbCommunication
             {
                 FTD2XXNative.FT_STATUS status;
                 IntPtr handle;
-                status = FTD2XXNative.FT_OpenEx(this.SerialNumber + "A", FTD2XXNative.FT_OpenExFlags.FT_OPEN_BY_SERIAL_NUMBER, out handle);
+                // Adapters without a serial number all answer to "A" and "B", so they are opened
+                // by location.
+                if (this.SerialNumber.Length == 0)
+                {
+                    status = FTD2XXNative.FT_OpenEx(new IntPtr(this.LocationIdPortA), FTD2XXNative.FT_OpenExFlags.FT_OPEN_BY_LOCATION, out handle);
+                }
+                else
+                {
+                    status = FTD2XXNative.FT_OpenEx(this.SerialNumber + "A", FTD2XXNative.FT_OpenExFlags.FT_OPEN_BY_SERIAL_NUMBER, out handle);
+                }
                 if (status != FTD2XXNative.FT_STATUS.FT_OK)
                 {
                     string message = string.Format("Unable to open port A; return code: {0}.", status);
@@ -302,7 +315,14 @@ namespace Pma5110Keyfob.UsbCommunication
             {
                 FTD2XXNative.FT_STATUS status;
                 IntPtr handle;
-                status = FTD2XXNative.FT_OpenEx(this.SerialNumber + "B", FTD2XXNative.FT_OpenExFlags.FT_OPEN_BY_SERIAL_NUMBER, out handle);
+                if (this.SerialNumber.Length == 0)
+                {
+                    status = FTD2XXNative.FT_OpenEx(new IntPtr(this.LocationIdPortB), FTD2XXNative.FT_OpenExFlags.FT_OPEN_BY_LOCATION, out handle);
+                }
+                else
+                {
+                    status = FTD2XXNative.FT_OpenEx(this.SerialNumber + "B", FTD2XXNative.FT_OpenExFlags.FT_OPEN_BY_SERIAL_NUMBER, out handle);
+                }
                 if (status != FTD2XXNative.FT_STATUS.FT_OK)
                 {
                     string message = string.Format("Unable to open port B; return code: {0}.", status);
@@ -337,6 +357,9 @@ namespace Pma5110Keyfob.UsbCommunication
 
         private void Dispose(bool disposing)
         {
+            // Close stops the interrupt thread; the ports are closed here as well, since a failed
+            // Open can leave them open while the device is not.
+            this.Close();
             this.ClosePortA();
             this.ClosePortB();
             this.disposed = true;
@@ -409,6 +432,7 @@ namespace Pma5110Keyfob.UsbCommunication
                 if (this.isUwLinkBoard)
                 {
                     CheckPortBOpen();
+                    this.responseAvailable.Reset();
                     Write(this.handlePortB, new byte[] { 0xD3 });
 
                     // Waits up to 2 s for the reply. A missing reply and a failed or mismatched
@@ -447,6 +471,7 @@ namespace Pma5110Keyfob.UsbCommunication
                 if (this.isUwLinkBoard)
                 {
                     CheckPortBOpen();
+                    this.responseAvailable.Reset();
                     // The frame is D2, address, value. The casts keep only the low 8 bits, so
                     // address 0x1A5 is sent as 0xA5.
                     Write(this.handlePortB, new byte[] { 0xD2, (byte)address, (byte)value });
@@ -506,6 +531,7 @@ namespace Pma5110Keyfob.UsbCommunication
                         index += 1;
                     }
 
+                    this.responseAvailable.Reset();
                     Write(this.handlePortB, commands);
 
                     if (!this.responseAvailable.WaitOne(2000, false))
@@ -538,6 +564,7 @@ namespace Pma5110Keyfob.UsbCommunication
                 if (this.isUwLinkBoard)
                 {
                     CheckPortBOpen();
+                    this.responseAvailable.Reset();
                     Write(this.handlePortB, new byte[] { 0xD1, (byte)address });
 
                     if (!this.responseAvailable.WaitOne(2000, false))
@@ -578,9 +605,13 @@ namespace Pma5110Keyfob.UsbCommunication
                 if (this.isUwLinkBoard)
                 {
                     CheckPortBOpen();
+                    this.responseAvailable.Reset();
                     Write(this.handlePortB, new byte[] { 0xD4 });
-                    // Unlike the other commands, this wait has no timeout.
-                    this.responseAvailable.WaitOne();
+
+                    if (!this.responseAvailable.WaitOne(2000, false))
+                    {
+                        throw new Exception("Read Register failed.");
+                    }
 
                     if (this.response.Type != CommandType.ReadFifo || !this.response.Succeeded)
                     {
@@ -606,8 +637,7 @@ namespace Pma5110Keyfob.UsbCommunication
         }
 
         /// <summary>
-        /// Runs until Close clears isRunning. The one-second wait bounds how long that takes to be
-        /// noticed while the port is silent.
+        /// Runs until Close clears isRunning and sets the event to wake it.
         /// </summary>
         private void InterruptThreadProc()
         {
@@ -709,6 +739,12 @@ namespace Pma5110Keyfob.UsbCommunication
                 catch (ThreadInterruptedException)
                 {
                     throw;
+                }
+                catch (Exception)
+                {
+                    // A malformed frame or a short read on port A loses only the data at hand,
+                    // with any incomplete frame before it; the thread goes on.
+                    pendingData = null;
                 }
             }
         }

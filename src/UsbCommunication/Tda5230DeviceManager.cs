@@ -121,12 +121,13 @@ namespace Pma5110Keyfob.UsbCommunication
 							break;
 						}
 					}
+					// The call stays under the lock, so a refresh cannot close the board first.
+					if (ftHandle == IntPtr.Zero)
+					{
+						return new Version();
+					}
+					ftStatus = FTD2XXNative.FT_GetDriverVersion(ftHandle, out version);
 				}
-				if (ftHandle == IntPtr.Zero)
-				{
-					return new Version();
-				}
-				ftStatus = FTD2XXNative.FT_GetDriverVersion(ftHandle, out version);
 				if (ftStatus != FTD2XXNative.FT_STATUS.FT_OK)
 				{
 					return new Version();
@@ -454,9 +455,11 @@ namespace Pma5110Keyfob.UsbCommunication
 
 		private static bool Contains(Ft2232Device device, ICollection list)
 		{
-			// Serial numbers are compared ordinally and case-sensitively.
+			// Serial numbers are compared ordinally and case-sensitively. Adapters without one all
+			// have an empty serial number, so those are told apart by port A's location.
 			foreach (Tda5230Device masterBoard in list)
-				if (String.Equals(device.SerialNumber, masterBoard.SerialNumber))
+				if (String.Equals(device.SerialNumber, masterBoard.SerialNumber)
+					&& (device.SerialNumber.Length > 0 || device.LocationIdPortA == masterBoard.LocationIdPortA))
 					return true;
 			return false;
 		}
@@ -464,7 +467,8 @@ namespace Pma5110Keyfob.UsbCommunication
 		private static bool Contains(Tda5230Device masterBoard, ICollection list)
 		{
 			foreach (Ft2232Device device in list)
-				if (String.Equals(masterBoard.SerialNumber, device.SerialNumber))
+				if (String.Equals(masterBoard.SerialNumber, device.SerialNumber)
+					&& (device.SerialNumber.Length > 0 || device.LocationIdPortA == masterBoard.LocationIdPortA))
 					return true;
 			return false;
 		}

@@ -8,6 +8,8 @@
  *                       description, or "none" for no adapter
  *   FTD2XX_STUB_SERIAL  serial number without the port letter (empty: the serials "A" and "B")
  *   FTD2XX_STUB_PORTS   the ports listed, "AB" (default), "A" or "B"
+ *   FTD2XX_STUB_ADAPTERS "2" lists a second adapter like the first, 0x10 further on in location;
+ *                       its ports open and take writes, but no board answers on them
  * and once port B's event notification is set:
  *   FTD2XX_STUB_SCRIPT  a text file played a line every 300 ms: "fob <up to 16 hex bytes>",
  *                       "key <16 hex bytes>", "nokey"; blank lines and lines starting with # are
@@ -61,11 +63,12 @@ typedef struct
 enum { MODULE, UWLINK, OTHER, NONE };
 
 static pthread_mutex_t mutex = PTHREAD_MUTEX_INITIALIZER;
-static Port ports[2];
+static Port ports[4];  /* A and B of the first adapter, then of the second */
 static int board = MODULE;
 static char description[48] = "TDA5230 USB Module";
 static char serial[15] = "FTSTUB01";
 static char listed[3] = "AB";
+static int adapters = 1;
 static int configured;
 
 /* the receiver */
@@ -107,13 +110,15 @@ static void configure(void)
     snprintf(serial, sizeof serial, "%s", value != NULL ? value : "FTSTUB01");
     value = getenv("FTD2XX_STUB_PORTS");
     snprintf(listed, sizeof listed, "%s", value != NULL && *value != 0 ? value : "AB");
+    value = getenv("FTD2XX_STUB_ADAPTERS");
+    adapters = value != NULL && strcmp(value, "2") == 0 ? 2 : 1;
     configured = 1;
 }
 
 /* the port a handle stands for, or NULL */
 static Port *port_of(void *handle)
 {
-    if ((handle == &ports[0] || handle == &ports[1]) && ((Port *)handle)->open)
+    if (handle >= (void *)&ports[0] && handle < (void *)&ports[4] && ((Port *)handle)->open)
     {
         return handle;
     }
@@ -468,7 +473,7 @@ FT_STATUS FT_CreateDeviceInfoList(DWORD *numDevs)
 {
     pthread_mutex_lock(&mutex);
     configure();
-    *numDevs = board == NONE ? 0 : strlen(listed);
+    *numDevs = board == NONE ? 0 : adapters * strlen(listed);
     pthread_mutex_unlock(&mutex);
     return FT_OK;
 }
@@ -477,17 +482,18 @@ FT_STATUS FT_GetDeviceInfoList(FT_DEVICE_LIST_INFO_NODE *dest, DWORD *numDevs)
 {
     pthread_mutex_lock(&mutex);
     DWORD count = 0;
-    for (int i = 0; board != NONE && listed[i] != 0 && count < *numDevs; i++)
+    for (int i = 0; board != NONE && i < adapters * (int)strlen(listed) && count < *numDevs; i++)
     {
-        int index = listed[i] == 'B' ? 1 : 0;
+        int letter = listed[i % strlen(listed)] == 'B' ? 1 : 0;
+        int index = i / strlen(listed) * 2 + letter;
         FT_DEVICE_LIST_INFO_NODE *node = &dest[count++];
         memset(node, 0, sizeof *node);
         node->Flags = ports[index].open ? 1 : 0;
         node->Type = 4;
         node->ID = 0x04036010;
-        node->LocId = LOCATION_ID + index;
-        snprintf(node->SerialNumber, sizeof node->SerialNumber, "%s%c", serial, 'A' + index);
-        snprintf(node->Description, sizeof node->Description, "%s %c", description, 'A' + index);
+        node->LocId = LOCATION_ID + index / 2 * 0x10 + letter;
+        snprintf(node->SerialNumber, sizeof node->SerialNumber, "%s%c", serial, 'A' + letter);
+        snprintf(node->Description, sizeof node->Description, "%s %c", description, 'A' + letter);
         node->ftHandle = ports[index].open ? &ports[index] : NULL;
     }
     *numDevs = count;
@@ -503,12 +509,15 @@ FT_STATUS FT_OpenEx(void *arg, DWORD flags, void **handle)
     {
         configure();
     }
-    for (int i = 0; board != NONE && listed[i] != 0; i++)
+    /* by serial number the first adapter listed with it is meant, by location (4) the one there */
+    for (int i = 0; board != NONE && i < adapters * (int)strlen(listed) && status == FT_DEVICE_NOT_FOUND; i++)
     {
-        int index = listed[i] == 'B' ? 1 : 0;
+        int letter = listed[i % strlen(listed)] == 'B' ? 1 : 0;
+        int index = i / strlen(listed) * 2 + letter;
         char name[16];
-        snprintf(name, sizeof name, "%s%c", serial, 'A' + index);
-        if (flags == 1 && strcmp(name, (const char *)arg) == 0)
+        snprintf(name, sizeof name, "%s%c", serial, 'A' + letter);
+        if ((flags == 1 && strcmp(name, (const char *)arg) == 0)
+            || (flags == 4 && (uintptr_t)arg == (uintptr_t)(LOCATION_ID + index / 2 * 0x10 + letter)))
         {
             status = ports[index].open ? FT_DEVICE_NOT_OPENED : FT_OK;
             if (status == FT_OK)

@@ -23,13 +23,14 @@ namespace Pma5110Keyfob.Tests
         [DllImport("libc")]
         private static extern int setenv(string name, string value, int overwrite);
 
-        public static void Plug(string board, string serial = "FTSTUB01", string ports = "AB", params string[] script)
+        public static void Plug(string board, string serial = "FTSTUB01", string ports = "AB", int adapters = 1, params string[] script)
         {
             string path = Path.Combine(Path.GetTempPath(), "ftd2xx-stub-script.txt");
             File.WriteAllLines(path, script);
             setenv("FTD2XX_STUB_BOARD", board, 1);
             setenv("FTD2XX_STUB_SERIAL", serial, 1);
             setenv("FTD2XX_STUB_PORTS", ports, 1);
+            setenv("FTD2XX_STUB_ADAPTERS", adapters.ToString(), 1);
             setenv("FTD2XX_STUB_SCRIPT", path, 1);
         }
 
