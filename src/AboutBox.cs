@@ -49,6 +49,7 @@ namespace Pma5110Keyfob
                     // A value of some other type becomes null through "as string", which sends the
                     // search on to the second key.
                     keyname = regkey.GetValue("Path") as string;
+                    regkey.Close();
                 }
 
                 // The second key is tried only when the first gave no path. It holds a folder
@@ -60,6 +61,7 @@ namespace Pma5110Keyfob
                     if(regkey != null)
                     {
                         keyname = regkey.GetValue("MSInfo") as string;
+                        regkey.Close();
                         if(keyname != null)
                         {
                             keyname = Path.Combine(keyname, "MSInfo32.exe");

@@ -203,7 +203,7 @@ namespace Pma5110Keyfob
 			get { return borderWidth; }
 			set
 			{
-				if (numberSpacing < 0) throw new ArgumentException("Numberspacing must not be less than zero.", "value");
+				if (value < 0) throw new ArgumentException("BorderWidth must not be less than zero.", "value");
 				borderWidth = value;
 				Invalidate();
 			}
@@ -284,7 +284,7 @@ namespace Pma5110Keyfob
 			get { return barsBetweenNumbers; }
 			set
 			{
-				if (numberSpacing <= 0) throw new ArgumentException("BarsBetweenNumbers must not be less than zero.", "value");
+				if (value < 0) throw new ArgumentException("BarsBetweenNumbers must not be less than zero.", "value");
 				barsBetweenNumbers = value;
 				Invalidate();
 			}
@@ -326,6 +326,8 @@ namespace Pma5110Keyfob
 		protected override void OnFontChanged(EventArgs e)
 		{
 			base.OnFontChanged(e);
+			// The number and tick rectangles are inset by the font size.
+			CalcRectangles();
 			Invalidate();
 		}
 
@@ -431,7 +433,9 @@ namespace Pma5110Keyfob
 
 			using (Brush penNumbers = new SolidBrush(numberScaleColor))
 			{
-				for (double i = minimum; i <= maximum; i = i + Interval)
+				// A thousandth of the interval absorbs the rounding that adds up over the steps, so
+				// 0 to 1 in steps of 0.1 still ends with 1.
+				for (double i = minimum; i <= maximum + Interval / 1000; i = i + Interval)
 				{
 					// Math.Round accepts only 0 to 15 decimals and throws outside that range.
 					string number = Math.Round(i, Decimals).ToString();
@@ -449,6 +453,7 @@ namespace Pma5110Keyfob
 					g.DrawString(number, Font, penNumbers, point);
 				}
 			}
+			format.Dispose();
 		}
 
 		private void PaintBars(Graphics g)
@@ -458,9 +463,9 @@ namespace Pma5110Keyfob
 
 			using (Pen squarePen = new Pen(squareScaleColor, 3))
 			{
-				// Major ticks run from bar3Rect out to bar2Rect. The loop leaves theta one step
-				// past the last tick.
-				for (double i = minimum; i <= maximum; i = i + Interval)
+				// Major ticks run from bar3Rect out to bar2Rect, one for each label in PaintNumbers.
+				// The loop leaves theta one step past the last tick.
+				for (double i = minimum; i <= maximum + Interval / 1000; i = i + Interval)
 				{
 					p1 = PointInEllipse(bar3Rect, theta);
 					p2 = PointInEllipse(bar2Rect, theta);
@@ -476,14 +481,15 @@ namespace Pma5110Keyfob
 					{
 						// Undoing the last step gives the last major tick angle. Minor ticks walk
 						// from there back to StartAngle, every numberSpacing / barsBetweenNumbers
-						// degrees in integer division: 30 / 5 = 6°, while 30 / 4 gives 7°.
+						// degrees in integer division: 30 / 5 = 6°, while 30 / 4 gives 7°. The step
+						// is at least 1°, so more bars than degrees cannot stall the loop.
 						double theta2 = theta + numberSpacing;
 						while (theta2 <= StartAngle)
 						{
 							p1 = PointInEllipse(bar2Rect, theta2);
 							p2 = PointInEllipse(bar1Rect, theta2);
 							g.DrawLine(dashPen, p1, p2);
-							theta2 = theta2 + numberSpacing/barsBetweenNumbers;
+							theta2 = theta2 + Math.Max(1, numberSpacing/barsBetweenNumbers);
 						}
 					}
 					else
@@ -496,7 +502,7 @@ namespace Pma5110Keyfob
 							p1 = PointInEllipse(bar2Rect, theta2);
 							p2 = PointInEllipse(bar1Rect, theta2);
 							g.DrawLine(dashPen, p1, p2);
-							theta2 = theta2 + numberSpacing/barsBetweenNumbers;
+							theta2 = theta2 + Math.Max(1, numberSpacing/barsBetweenNumbers);
 						}
 					}
 				}
@@ -514,9 +520,7 @@ namespace Pma5110Keyfob
 		{
 			PointF point;
 			PointF center = new PointF(numberRect.Width/2 + numberRect.X, numberRect.Height/2 + numberRect.Y);
-			StringFormat format = new StringFormat();
-
-			format = new StringFormat(StringFormat.GenericTypographic);
+			StringFormat format = new StringFormat(StringFormat.GenericTypographic);
 
 			format.Alignment = StringAlignment.Center;
 			format.FormatFlags |= StringFormatFlags.FitBlackBox | StringFormatFlags.NoWrap | StringFormatFlags.NoClip;
@@ -541,6 +545,7 @@ namespace Pma5110Keyfob
 					}
 				}
 			}
+			format.Dispose();
 		}
 
 		private void PaintReflex(Graphics g)

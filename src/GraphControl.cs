@@ -203,9 +203,8 @@ namespace Pma5110Keyfob
             else
                 start = (start+1) % values.Length;
 
-            // Coordinates are rebuilt only in PaintPoints when this flag is set, so Invalidate
-            // alone does not rescale. Changing the Y axis limits does not set it, so plotted
-            // points keep the old scale until the next append or resize.
+            // Coordinates are rebuilt in PaintPoints only when this flag is set (the Y axis limits
+            // set it too) or the plot area has changed, so Invalidate alone does not rescale.
             needRecalc = true;
             Invalidate();
         }
@@ -220,6 +219,7 @@ namespace Pma5110Keyfob
                 if ( value != yAxisMaximum )
                 {
                     yAxisMaximum = value;
+                    needRecalc = true;
                     Invalidate();
                 }
             }
@@ -235,6 +235,7 @@ namespace Pma5110Keyfob
                 if ( value != yAxisMaximum )
                 {
                     yAxisMinimum = value;
+                    needRecalc = true;
                     Invalidate();
                 }
             }
@@ -763,6 +764,7 @@ namespace Pma5110Keyfob
                     r.Width -= (int)size.Height+axisDescriptionFont.Height;
                 }
             }
+            sf.Dispose();
         }
         private void PaintNumberScale( Graphics g, ref Rectangle r )
         {
@@ -883,6 +885,7 @@ namespace Pma5110Keyfob
                     }
                 }
             }
+            sf.Dispose();
         }
         private void PaintGraphBackground( Graphics g, ref Rectangle r )
         {
@@ -897,9 +900,9 @@ namespace Pma5110Keyfob
 
         private void PaintPoints( Graphics g, ref Rectangle r )
         {
-            // Captures the plot rectangle only when recalculating; between appends and resizes the
-            // cached coordinates are reused.
-            if ( needRecalc )
+            // Captures the plot rectangle only when recalculating; while the values, the Y axis
+            // limits and the plot area stay the same the cached coordinates are reused.
+            if ( needRecalc || r != displayRectangle )
             {
                 displayRectangle = r;
 
@@ -937,6 +940,11 @@ namespace Pma5110Keyfob
             float ticks;
             PointF p1 = new PointF();
             PointF p2 = new PointF();
+
+            // With no height or width left the tick spacing is zero or below, and the loops
+            // below would never end.
+            if ( r.Width <= 0 || r.Height <= 0 )
+                return;
 
             using ( Pen pen = new Pen( scaleColor, 1.0F ) )
             {
@@ -1059,7 +1067,8 @@ namespace Pma5110Keyfob
             PointF p1 = new PointF();
             PointF p2 = new PointF();
 
-            if ( showGrid )
+            // As in PaintScale, a plot area without height or width has no grid.
+            if ( showGrid && r.Width > 0 && r.Height > 0 )
             {
                 using ( Pen p = new Pen( gridColor, 1.0F ) )
                 using ( Pen pen = new Pen( gridColor, 1.0F ) )

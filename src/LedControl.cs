@@ -2,8 +2,8 @@
  * Draws a small status lamp with a text caption to its right, all in one control. The lamp is
  * painted inside a square as tall as the control, and the caption fills the rest of the width. The
  * lamp's colors come from the set color, the on/off/disabled state and whether the control is
- * enabled. Setting the color, shape or state, and any change of focus, font or colors, invalidates
- * the control so that OnPaint redraws it. With AutoSize on, changes of text or font resize the
+ * enabled. Setting the color, shape, state or caption, and any change of focus, font or colors,
+ * invalidates the control so that OnPaint redraws it. With AutoSize on, changes of text or font resize the
  * control to GetPreferredSize, and pressing Enter raises Click as a button would.
  */
 namespace Pma5110Keyfob
@@ -133,6 +133,8 @@ namespace Pma5110Keyfob
                     // GetPreferredSize ignores the proposed size, so passing Size.Empty is enough.
                     Size = GetPreferredSize(Size.Empty);
                 }
+                // A size that stays the same repaints nothing, so the new caption is drawn here.
+                Invalidate();
             }
         }
 
@@ -206,7 +208,11 @@ namespace Pma5110Keyfob
                     // so shapes drawn in the -2..2 range fill exactly the diameter. Example:
                     // diameter 15 gives a scale of 3.75, and the 4-unit ellipse comes out 15
                     // pixels wide, centered at (10.5, 10.5).
-                    g.Transform = new Matrix(diameter / 4.0f, 0f, 0f, diameter / 4.0f, border + diameter / 2f, border + diameter / 2f);
+                    using(Matrix matrix = new Matrix(diameter / 4.0f, 0f, 0f, diameter / 4.0f, border + diameter / 2f, border + diameter / 2f))
+                    {
+                        // Graphics keeps a copy of the matrix, so this one is disposed at once.
+                        g.Transform = matrix;
+                    }
                     using(Brush b = new SolidBrush(color))
                     {
                         g.FillEllipse(b, -2f, -2f, 4f, 4f);
@@ -220,7 +226,10 @@ namespace Pma5110Keyfob
                 }
                 case LedType.Round3D:
                 {
-                    g.Transform = new Matrix(diameter / 4.0f, 0f, 0f, diameter / 4.0f, border + diameter / 2f, border + diameter / 2f);
+                    using(Matrix matrix = new Matrix(diameter / 4.0f, 0f, 0f, diameter / 4.0f, border + diameter / 2f, border + diameter / 2f))
+                    {
+                        g.Transform = matrix;
+                    }
                     using(GraphicsPath path = new GraphicsPath())
                     {
                         path.AddEllipse(-2f, -2f, 4f, 4f);
@@ -241,7 +250,10 @@ namespace Pma5110Keyfob
                 }
                 case LedType.Square:
                 {
-                    g.Transform = new Matrix(diameter / 4.0f, 0f, 0f, diameter / 4.0f, border + diameter / 2f, border + diameter / 2f);
+                    using(Matrix matrix = new Matrix(diameter / 4.0f, 0f, 0f, diameter / 4.0f, border + diameter / 2f, border + diameter / 2f))
+                    {
+                        g.Transform = matrix;
+                    }
                     using(Brush b = new SolidBrush(color))
                     {
                         g.FillRectangle(b, -2f, -2f, 4f, 4f);
@@ -253,7 +265,10 @@ namespace Pma5110Keyfob
                 }
                 case LedType.Square3D:
                 {
-                    g.Transform = new Matrix(diameter / 4.0f, 0f, 0f, diameter / 4.0f, border + diameter / 2f, border + diameter / 2f);
+                    using(Matrix matrix = new Matrix(diameter / 4.0f, 0f, 0f, diameter / 4.0f, border + diameter / 2f, border + diameter / 2f))
+                    {
+                        g.Transform = matrix;
+                    }
                     using(GraphicsPath path = new GraphicsPath())
                     {
                         // The gradient path is a circle of radius 3, larger than the 4-unit square

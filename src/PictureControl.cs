@@ -617,9 +617,9 @@ namespace Pma5110Keyfob
                 return null;
             }
             // Sizes are truncated, so an image 1419 pixels wide at a scale of 0.5 becomes 709
-            // pixels wide.
+            // pixels wide, but kept at 1 pixel or more, since a bitmap cannot be empty.
             Bitmap bmp = new Bitmap(
-                (int)(img.Width * scaleFactor), (int)(img.Height * scaleFactor));
+                Math.Max(1, (int)(img.Width * scaleFactor)), Math.Max(1, (int)(img.Height * scaleFactor)));
             using (Graphics grph = Graphics.FromImage(bmp))
             {
                 // SourceCopy writes the resampled pixels, including alpha, straight into the new

@@ -1,6 +1,7 @@
 using System;
 using System.Drawing;
 using System.Reflection;
+using System.Threading;
 using System.Windows.Forms;
 using Xunit;
 
@@ -16,6 +17,14 @@ namespace Pma5110Keyfob.Tests
             Bitmap bitmap = new Bitmap(control.Width, control.Height);
             control.DrawToBitmap(bitmap, new Rectangle(Point.Empty, control.Size));
             return bitmap;
+        }
+
+        // Paints a control on a thread of its own, so a paint that never ends fails the test.
+        private static bool DrawsInTime(Func<Control> create)
+        {
+            Thread thread = new Thread(() => Draw(create())) { IsBackground = true };
+            thread.Start();
+            return thread.Join(10000);
         }
 
         [Fact]
@@ -39,6 +48,15 @@ namespace Pma5110Keyfob.Tests
             Assert.Equal(0, graph.Count);
         }
 
+        [Theory]
+        [InlineData(300, 24)]
+        [InlineData(24, 200)]
+        public void GraphWithoutRoomForItsPlotStillPaints(int width, int height)
+        {
+            // The border takes 12 pixels on each side, so no height or no width is left.
+            Assert.True(DrawsInTime(() => new GraphControl { Size = new Size(width, height), ShowXAxisLabels = false, ShowYAxisLabels = false }));
+        }
+
         [Fact]
         public void GaugeRejectsAnInvalidScale()
         {
@@ -49,7 +67,29 @@ namespace Pma5110Keyfob.Tests
             Assert.Throws<ArgumentException>(() => gauge.Interval = 0);
             Assert.Throws<ArgumentException>(() => gauge.StartAngle = 360);
             Assert.Throws<ArgumentNullException>(() => gauge.UnitLabel = null);
+            Assert.Throws<ArgumentException>(() => gauge.BarsBetweenNumbers = -1);
             Assert.Equal(new[] { 0f, 50f, 10f }, new[] { gauge.Minimum, gauge.Maximum, gauge.Interval });
+        }
+
+        [Fact]
+        public void GaugeWithMoreBarsThanDegreesBetweenNumbersStillPaints()
+        {
+            Assert.True(DrawsInTime(() => new GaugeControl { BarsBetweenNumbers = 40 }));
+        }
+
+        [Fact]
+        public void GaugeDrawsTheLastTickOfAFractionalScale()
+        {
+            GaugeControl gauge = new GaugeControl { Minimum = 0, Maximum = 1, Interval = 0.1f };
+            Func<string, RectangleF> rect = name => (RectangleF)typeof(GaugeControl).GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(gauge);
+            RectangleF inner = rect("bar3Rect"), outer = rect("bar2Rect");
+            // Ten steps of 30° from 230° end at -70°; the major tick there joins the two rectangles.
+            double angle = -70 * Math.PI / 180;
+            float radius = (inner.Width + outer.Width) / 4;
+            int x = (int)Math.Round(inner.X + inner.Width / 2 + radius * Math.Cos(angle));
+            int y = (int)Math.Round(inner.Y + inner.Height / 2 - radius * Math.Sin(angle));
+
+            Assert.True(Draw(gauge).GetPixel(x, y).R < 100);
         }
 
         [Fact]
@@ -71,6 +111,24 @@ namespace Pma5110Keyfob.Tests
             led.Text = "Receiver";
 
             Assert.Equal(new Size(TextRenderer.MeasureText("Receiver", led.Font).Width + 21, 21), led.Size);
+        }
+
+        [Fact]
+        public void LedRepaintsWhenItsCaptionChanges()
+        {
+            using (Form form = new Form())
+            {
+                LedControl led = new LedControl { AutoSize = false, Size = new Size(100, 21) };
+                form.Controls.Add(led);
+                form.Show();
+                Application.DoEvents();
+                int invalidated = 0;
+                led.Invalidated += (sender, e) => invalidated++;
+
+                led.Text = "Receiver";
+
+                Assert.NotEqual(0, invalidated);
+            }
         }
 
         [Theory]
@@ -101,6 +159,11 @@ namespace Pma5110Keyfob.Tests
             Assert.Equal(Color.Blue.ToArgb(), bitmap.GetPixel(5, 5).ToArgb());
             Assert.Equal(Color.FromArgb(255, 215, 0).ToArgb(), bitmap.GetPixel(10 + 346 + 20, 10 + 165 + 20).ToArgb());
             Assert.NotEqual(Color.FromArgb(255, 215, 0).ToArgb(), bitmap.GetPixel(10 + 346 - 20, 10 + 165 + 20).ToArgb());
+
+            // A few pixels still hold the house, shrunk to at least a pixel each.
+            picture.Padding = Padding.Empty;
+            picture.Size = new Size(4, 3);
+            Assert.Equal(Color.Blue.ToArgb(), Draw(picture).GetPixel(3, 2).ToArgb());
         }
 
         [Fact]
