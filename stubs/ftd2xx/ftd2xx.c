@@ -115,6 +115,17 @@ static void configure(void)
     configured = 1;
 }
 
+/* the i-th port listed, as an index into ports: A of an adapter is even, B odd */
+static int listed_port(int i)
+{
+    return i / strlen(listed) * 2 + (listed[i % strlen(listed)] == 'B');
+}
+
+static DWORD location(int index)
+{
+    return LOCATION_ID + index / 2 * 0x10 + index % 2;
+}
+
 /* the port a handle stands for, or NULL */
 static Port *port_of(void *handle)
 {
@@ -484,16 +495,15 @@ FT_STATUS FT_GetDeviceInfoList(FT_DEVICE_LIST_INFO_NODE *dest, DWORD *numDevs)
     DWORD count = 0;
     for (int i = 0; board != NONE && i < adapters * (int)strlen(listed) && count < *numDevs; i++)
     {
-        int letter = listed[i % strlen(listed)] == 'B' ? 1 : 0;
-        int index = i / strlen(listed) * 2 + letter;
+        int index = listed_port(i);
         FT_DEVICE_LIST_INFO_NODE *node = &dest[count++];
         memset(node, 0, sizeof *node);
         node->Flags = ports[index].open ? 1 : 0;
         node->Type = 4;
         node->ID = 0x04036010;
-        node->LocId = LOCATION_ID + index / 2 * 0x10 + letter;
-        snprintf(node->SerialNumber, sizeof node->SerialNumber, "%s%c", serial, 'A' + letter);
-        snprintf(node->Description, sizeof node->Description, "%s %c", description, 'A' + letter);
+        node->LocId = location(index);
+        snprintf(node->SerialNumber, sizeof node->SerialNumber, "%s%c", serial, 'A' + index % 2);
+        snprintf(node->Description, sizeof node->Description, "%s %c", description, 'A' + index % 2);
         node->ftHandle = ports[index].open ? &ports[index] : NULL;
     }
     *numDevs = count;
@@ -512,12 +522,10 @@ FT_STATUS FT_OpenEx(void *arg, DWORD flags, void **handle)
     /* by serial number the first adapter listed with it is meant, by location (4) the one there */
     for (int i = 0; board != NONE && i < adapters * (int)strlen(listed) && status == FT_DEVICE_NOT_FOUND; i++)
     {
-        int letter = listed[i % strlen(listed)] == 'B' ? 1 : 0;
-        int index = i / strlen(listed) * 2 + letter;
+        int index = listed_port(i);
         char name[16];
-        snprintf(name, sizeof name, "%s%c", serial, 'A' + letter);
-        if ((flags == 1 && strcmp(name, (const char *)arg) == 0)
-            || (flags == 4 && (uintptr_t)arg == (uintptr_t)(LOCATION_ID + index / 2 * 0x10 + letter)))
+        snprintf(name, sizeof name, "%s%c", serial, 'A' + index % 2);
+        if ((flags == 1 && strcmp(name, (const char *)arg) == 0) || (flags == 4 && (uintptr_t)arg == location(index)))
         {
             status = ports[index].open ? FT_DEVICE_NOT_OPENED : FT_OK;
             if (status == FT_OK)
