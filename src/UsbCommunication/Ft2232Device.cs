@@ -1,5 +1,4 @@
 using System;
-using Pma5110Keyfob.UsbCommunication;
 
 namespace Pma5110Keyfob.UsbCommunication
 {
@@ -52,7 +51,7 @@ namespace Pma5110Keyfob.UsbCommunication
             }
         }
 
-        internal void Set_Flags(uint value)
+        internal void SetFlags(uint value)
         {
             this.flags = value;
         }
@@ -72,7 +71,7 @@ namespace Pma5110Keyfob.UsbCommunication
             }
         }
 
-        internal void Set_Type(D2xxType value)
+        internal void SetType(D2xxType value)
         {
             this.type = value;
         }
@@ -91,7 +90,7 @@ namespace Pma5110Keyfob.UsbCommunication
             }
         }
 
-        internal void Set_VendorId(int value)
+        internal void SetVendorId(int value)
         {
             this.vendorId = value;
         }
@@ -110,7 +109,7 @@ namespace Pma5110Keyfob.UsbCommunication
             }
         }
 
-        internal void Set_ProductId(int value)
+        internal void SetProductId(int value)
         {
             this.productId = value;
         }
@@ -129,7 +128,7 @@ namespace Pma5110Keyfob.UsbCommunication
             }
         }
 
-        internal void Set_SerialNumber(string value)
+        internal void SetSerialNumber(string value)
         {
             this.serialNumber = value;
         }
@@ -148,7 +147,7 @@ namespace Pma5110Keyfob.UsbCommunication
             }
         }
 
-        internal void Set_Description(string value)
+        internal void SetDescription(string value)
         {
             this.description = value;
         }
@@ -168,7 +167,7 @@ namespace Pma5110Keyfob.UsbCommunication
             }
         }
 
-        internal void Set_LocationIdPortA(uint value)
+        internal void SetLocationIdPortA(uint value)
         {
             this.locationIdPortA = value;
         }
@@ -187,7 +186,7 @@ namespace Pma5110Keyfob.UsbCommunication
             }
         }
 
-        internal void Set_LocationIdPortB(uint value)
+        internal void SetLocationIdPortB(uint value)
         {
             locationIdPortB = value;
         }

@@ -209,36 +209,36 @@ namespace Pma5110Keyfob.UsbCommunication
         {
             Ft2232Device device = new Ft2232Device();
             
-            device.Set_Flags(node.Flags);
+            device.SetFlags(node.Flags);
 
             if (Enum.IsDefined(typeof(D2xxType), node.Type) == false)
             {
-                device.Set_Type(D2xxType.Unknown);
+                device.SetType(D2xxType.Unknown);
             }
             else
             {
-                device.Set_Type((D2xxType)node.Type);
+                device.SetType((D2xxType)node.Type);
             }
 
-            device.Set_SerialNumber(NormalizeSerialNumber(node.SerialNumber));
-            device.Set_Description(NormalizeDescription(node.Description));
+            device.SetSerialNumber(NormalizeSerialNumber(node.SerialNumber));
+            device.SetDescription(NormalizeDescription(node.Description));
             
             // ID holds the vendor in its upper 16 bits and the product in its lower 16 bits:
             // 0x12345678 gives vendor 0x1234 and product 0x5678.
-            device.Set_VendorId(((int)node.ID) >> 16 & 0xFFFF);
-            device.Set_ProductId((int)node.ID & 0xFFFF);
+            device.SetVendorId(((int)node.ID) >> 16 & 0xFFFF);
+            device.SetProductId((int)node.ID & 0xFFFF);
             
             // Only A or B nodes reach here, because IndexOfPartnerNode returns -1 for any other
             // node. The partner location follows the same plus-or-minus-one rule.
             if (IsPortA(node))
             {
-                device.Set_LocationIdPortA(node.LocId);
-                device.Set_LocationIdPortB(node.LocId + 1);
+                device.SetLocationIdPortA(node.LocId);
+                device.SetLocationIdPortB(node.LocId + 1);
             }
             else
             {
-                device.Set_LocationIdPortB(node.LocId);
-                device.Set_LocationIdPortA(node.LocId - 1);
+                device.SetLocationIdPortB(node.LocId);
+                device.SetLocationIdPortA(node.LocId - 1);
             }
 
             return device;
