@@ -1,7 +1,6 @@
 using System;
 using System.Threading;
 using System.Collections.Generic;
-using System.Windows.Forms;
 
 namespace Pma5110Keyfob.UsbCommunication
 {
@@ -20,7 +19,7 @@ namespace Pma5110Keyfob.UsbCommunication
         private Ft2232Device ft2232Device;
         private IntPtr handlePortA;
         private IntPtr handlePortB;
-        private int dateRate;
+        private int dataRate;
         private bool isOpen;
         private bool disposed;
         private Thread interruptThread;
@@ -403,14 +402,14 @@ namespace Pma5110Keyfob.UsbCommunication
 
         public int DataRate
         {
-            get { return this.dateRate; }
+            get { return this.dataRate; }
             set
             {
                 CheckPortAOpen();
 
                 // Only a changed value is sent, and the field is updated only after Write
                 // succeeds. The first nonzero set always writes because the field starts at 0.
-                if (value != this.dateRate)
+                if (value != this.dataRate)
                 {
                     // divisor = 12 / (value / 1000 * 2) - 1, truncated: 1000 gives 5, 500 gives
                     // 11, and 250 gives 23. It is sent low byte first, so 23 goes out as 0x17,
@@ -421,7 +420,7 @@ namespace Pma5110Keyfob.UsbCommunication
                     buffer[1] = (byte)(divisor & 0xFF);
                     buffer[2] = (byte)((divisor >> 8) & 0xFF);
                     Write(this.handlePortA, buffer);
-                    this.dateRate = value;
+                    this.dataRate = value;
                 }
             }
         }
@@ -455,7 +454,7 @@ namespace Pma5110Keyfob.UsbCommunication
                     commands[1] = 0x00;
                     commands[2] = 0x1B;
                     Write(this.handlePortA, commands);
-                    System.Threading.Thread.Sleep(50);
+                    Thread.Sleep(50);
                     commands[0] = 0x80;
                     commands[1] = 0x10;
                     commands[2] = 0x1B;
@@ -629,9 +628,9 @@ namespace Pma5110Keyfob.UsbCommunication
                     Write(this.handlePortA, commands);
                     // The reply is five bytes: four data bytes, then the status byte returned to
                     // the caller.
-                    byte[] temp = this.Read(this.handlePortA, 5);
-                    Buffer.BlockCopy(temp, 0, buffer, offset, 4);
-                    return temp[4];
+                    byte[] reply = this.Read(this.handlePortA, 5);
+                    Buffer.BlockCopy(reply, 0, buffer, offset, 4);
+                    return reply[4];
                 }
             }
         }
@@ -714,13 +713,13 @@ namespace Pma5110Keyfob.UsbCommunication
                                     // fill a 16-byte block under one lock, so no other command
                                     // comes between them. The four returned status values are
                                     // summed into dataSize.
-                                    int ts;
+                                    int interruptStatus;
                                     int dataSize;
                                     byte[] fifoData;
 
                                     lock (this.SyncRoot)
                                     {
-                                        ts = this.ReadRegister(0x04);
+                                        interruptStatus = this.ReadRegister(0x04);
                                         dataSize = 0;
                                         fifoData = new byte[16];
 
@@ -730,7 +729,7 @@ namespace Pma5110Keyfob.UsbCommunication
                                         }
                                     }
 
-                                    this.OnTdaInterruptReceived(new TdaInterruptEventArgs(ts, dataSize, fifoData));
+                                    this.OnTdaInterruptReceived(new TdaInterruptEventArgs(interruptStatus, dataSize, fifoData));
                                 }
                             }
                         }
@@ -762,7 +761,7 @@ namespace Pma5110Keyfob.UsbCommunication
             {
                 // Bytes that are not a known type are skipped one at a time, so parsing realigns
                 // on the next type byte.
-                switch ((byte)buffer[index])
+                switch (buffer[index])
                 {
                     case 0xD1:
                         {
@@ -872,13 +871,13 @@ namespace Pma5110Keyfob.UsbCommunication
                             }
 
 
-                            int ts = buffer[index + 2];
+                            int interruptStatus = buffer[index + 2];
                             int dataSize = buffer[index + 3];
                             byte[] fifoData = new byte[16];
                             Buffer.BlockCopy(buffer, index + 4, fifoData, 0, 16);
                             index += 20;
 
-                            this.OnTdaInterruptReceived(new TdaInterruptEventArgs(ts, dataSize, fifoData));
+                            this.OnTdaInterruptReceived(new TdaInterruptEventArgs(interruptStatus, dataSize, fifoData));
                         }
                         break;
 
