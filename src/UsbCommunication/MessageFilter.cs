@@ -35,10 +35,10 @@ namespace Pma5110Keyfob.UsbCommunication
         {
             // The delegate is copied to a local first, so a handler removed on another thread
             // between the check and the call cannot lead to a call through null.
-            EventHandler handler1 = this.DevicesChanged;
-            if(handler1 != null)
+            EventHandler handler = this.DevicesChanged;
+            if(handler != null)
             {
-                handler1(this, args);
+                handler(this, args);
             }
         }
     }
