@@ -72,7 +72,7 @@ namespace Pma5110Keyfob.UsbCommunication
         // refer to AN234_User_Guide_for_FT2232H_Dual_Channel_USB_Hi-Speed_Devices.pdf, page 40
         private static bool CheckNode(FTD2XXNative.FT_DEVICE_LIST_INFO_NODE node)
         {
-            if (node.Type != 4)
+            if (node.Type != (uint)D2xxType.FT2232C)
             {
                 return false;
             }
