@@ -28,7 +28,7 @@ namespace Pma5110Keyfob
 		private int decimals;
 		private int barsBetweenNumbers;
 		private Color arrowColor;
-		private Color maximumArrorColor;
+		private Color maximumArrowColor;
 		private Color scaleColor;
 		private Color squareScaleColor;
 		private Color numberScaleColor;
@@ -64,14 +64,14 @@ namespace Pma5110Keyfob
 			numberSpacing = 30;
 			borderWidth = defaultBorderWidth;
 			arrowColor = Color.Black;
-			maximumArrorColor = Color.Red;
+			maximumArrowColor = Color.Red;
 			scaleColor = Color.Black;
 			squareScaleColor = Color.Black;
 			numberScaleColor = Color.Black;
 			clockWise = true;
 			showReflex = true;
 			decimals = 1;
-			barsBetweenNumbers = 5;
+			barsBetweenNumbers = defaultBarsBetweenNumbers;
 
 			// Double buffering with all painting in WM_PAINT avoids flicker; ResizeRedraw repaints
 			// the whole dial on any size change.
@@ -219,12 +219,12 @@ namespace Pma5110Keyfob
 			}
 		}
 
-		public Color MaximumArrorColor
+		public Color MaximumArrowColor
 		{
-			get { return maximumArrorColor; }
+			get { return maximumArrowColor; }
 			set
 			{
-				maximumArrorColor = value;
+				maximumArrowColor = value;
 				Invalidate();
 			}
 		}
@@ -411,7 +411,7 @@ namespace Pma5110Keyfob
 			using (
 				Brush brush = new LinearGradientBrush(backgroundRect, Color.FromArgb(60, Color.Black), Color.FromArgb(30, Color.White), 90))
 			{
-				using (Pen pen = new Pen(brush, 2))
+				using (Pen pen = new Pen(brush, defaultInnerShadowWidth))
 				{
 					g.DrawEllipse(pen, rect);
 				}
@@ -431,7 +431,7 @@ namespace Pma5110Keyfob
 			format.FormatFlags |= StringFormatFlags.FitBlackBox | StringFormatFlags.NoWrap | StringFormatFlags.NoClip;
 			format.Trimming = StringTrimming.None;
 
-			using (Brush penNumbers = new SolidBrush(numberScaleColor))
+			using (Brush numberBrush = new SolidBrush(numberScaleColor))
 			{
 				// A thousandth of the interval absorbs the rounding that adds up over the steps, so
 				// 0 to 1 in steps of 0.1 still ends with 1.
@@ -450,7 +450,7 @@ namespace Pma5110Keyfob
 
 					currentAngle = currentAngle + (clockWise ? -numberSpacing : numberSpacing);
 
-					g.DrawString(number, Font, penNumbers, point);
+					g.DrawString(number, Font, numberBrush, point);
 				}
 			}
 			format.Dispose();
@@ -512,7 +512,7 @@ namespace Pma5110Keyfob
 		private void PaintArrows(Graphics g)
 		{
 			// The faded maximum needle is drawn first so the current needle stays on top.
-			if (showMaximumArrow) PaintArrow(g, maximumValue, Color.FromArgb(100, maximumArrorColor));
+			if (showMaximumArrow) PaintArrow(g, maximumValue, Color.FromArgb(100, maximumArrowColor));
 			PaintArrow(g, value, arrowColor);
 		}
 
