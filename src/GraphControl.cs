@@ -34,7 +34,7 @@ namespace Pma5110Keyfob
         private int yAxisMinTicks;
         private int xAxisMinTicks;
 
-        private int boarderWidth;
+        private int borderWidth;
 
         private bool isMinorTickInside;
         private bool isMajorTickInside;
@@ -94,7 +94,7 @@ namespace Pma5110Keyfob
             yAxisMinTicks = 5;
             xAxisMinTicks = 5;
 
-            boarderWidth = 12;
+            borderWidth = 12;
 
             isMinorTickInside = true;
             isMajorTickInside = true;
@@ -331,16 +331,16 @@ namespace Pma5110Keyfob
             }
         }
         /// <summary>
-        /// Gets or sets the boarder width.
+        /// Gets or sets the border width.
         /// </summary>
-        public int BoarderWidth
+        public int BorderWidth
         {
-            get { return boarderWidth; }
+            get { return borderWidth; }
             set
             {
-                if ( value != boarderWidth ) 
+                if ( value != borderWidth ) 
                 {
-                    boarderWidth = value; 
+                    borderWidth = value; 
                     Invalidate();
                 }
             }
@@ -679,7 +679,7 @@ namespace Pma5110Keyfob
             // 200x150 client area with a border of 12 starts as 176x126 at (12,12).
             Rectangle r = ClientRectangle;
 
-            r.Inflate( -this.boarderWidth, -this.boarderWidth );
+            r.Inflate( -this.borderWidth, -this.borderWidth );
             e.Graphics.TextRenderingHint = TextRenderingHint.ClearTypeGridFit;
             PaintText( e.Graphics, ref r );
             PaintNumberScale( e.Graphics, ref r );
@@ -704,8 +704,8 @@ namespace Pma5110Keyfob
             if ( !String.IsNullOrEmpty( caption ) )
             {
                 // The caption reclaims the top border, so it starts at the control's top edge.
-                r.Y -= this.boarderWidth;
-                r.Height += this.boarderWidth;
+                r.Y -= this.borderWidth;
+                r.Height += this.borderWidth;
 
                 SizeF s = new SizeF( r.Width, r.Height );
                 SizeF size = g.MeasureString( caption, captionFont, s, sf );
@@ -728,7 +728,7 @@ namespace Pma5110Keyfob
 
                     // The X description reclaims the bottom border and is drawn flush with the
                     // bottom edge.
-                    r.Height += this.boarderWidth;
+                    r.Height += this.borderWidth;
 
                     s = new SizeF( r.Width, r.Height );
                     size = g.MeasureString( xAxisDescription, axisDescriptionFont, s, sf );
@@ -741,8 +741,8 @@ namespace Pma5110Keyfob
                 if ( !String.IsNullOrEmpty( yAxisDescription ) )
                 {
                     // The Y description reclaims the left border.
-                    r.X -= this.boarderWidth;
-                    r.Width += this.boarderWidth;
+                    r.X -= this.borderWidth;
+                    r.Width += this.borderWidth;
                     SizeF s;
                     SizeF size;
                     
@@ -815,11 +815,10 @@ namespace Pma5110Keyfob
                     {
                         desc[i] = string.Format( yAxisLabelFormatString, val );
 
-                        SizeF s = g.MeasureString( desc[i], Font );
-                        float t = s.Width;
+                        float width = g.MeasureString( desc[i], Font ).Width;
 
-                        if ( t > size ) 
-                            size = t;
+                        if ( width > size ) 
+                            size = width;
                         val = val-yAxisInterval;
                     }
 
@@ -1141,7 +1140,7 @@ namespace Pma5110Keyfob
                 // Screen Y grows downward, so the value is subtracted from Bottom. yAxisMinimum
                 // lands on the bottom edge and yAxisMaximum on the top. For example, v=25 with k=4
                 // gives Bottom-100.
-                y = (float)displayRectangle.Bottom - k * ( v - yAxisMinimum );
+                y = displayRectangle.Bottom - k * ( v - yAxisMinimum );
                 coordinates[n] = new PointF( x, y );
                 x += dx; 
             }
