@@ -84,7 +84,7 @@ namespace Pma5110Keyfob
                 RectangleF rectangle = new RectangleF();
 				// The terminal is 4% of the height, rounded up (height 100 gives 4). It spans the
 				// middle third of the width.
-				float batteryHeadHeight = (float)(Math.Ceiling((float)this.Height * 0.04f));
+				float batteryHeadHeight = (float)(Math.Ceiling(this.Height * 0.04f));
 				float left = this.Width / 3.0f - 1.0f;
 				float right = 2.0f*this.Width / 3.0f;
 
@@ -155,14 +155,14 @@ namespace Pma5110Keyfob
 			int r = c.R;
 			int g = c.G;
 			int b = c.B;
-			byte max = 58;
+			byte min = 58;
 
-			if (r < max)
-				r = max;
-			if (g < max)
-				g = max;
-			if (b < max)
-				b = max;
+			if (r < min)
+				r = min;
+			if (g < min)
+				g = min;
+			if (b < min)
+				b = min;
 
 			return Color.FromArgb(c.A, (int)Math.Min(r * 3.16,255), (int)Math.Min(g * 3.16, 255), (int)Math.Min(b * 3.16, 255));
 		}
