@@ -295,10 +295,7 @@ namespace Pma5110Keyfob
             TextFormatFlags textFormatFlags = TextFormatFlags.VerticalCenter;
             if(Enabled)
             {
-                using(Brush textBrush = new SolidBrush(ForeColor))
-                {
-                    TextRenderer.DrawText(g, Text, Font, textRect, ForeColor, BackColor, textFormatFlags);
-                }
+                TextRenderer.DrawText(g, Text, Font, textRect, ForeColor, BackColor, textFormatFlags);
             }
             else
             {
