@@ -96,8 +96,7 @@ namespace Pma5110Keyfob
         {
             get
             {
-                Assembly ass = Assembly.GetExecutingAssembly();
-                return ass.GetName().Version.ToString(2);
+                return Assembly.GetExecutingAssembly().GetName().Version.ToString(2);
             }
         }
 
