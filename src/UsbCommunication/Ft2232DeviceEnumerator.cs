@@ -44,7 +44,7 @@ namespace Pma5110Keyfob.UsbCommunication
 
             if (status != FTD2XXNative.FT_STATUS.FT_OK)
             {
-                string message = string.Format("Unable to retrieve FTDI device list. FT_CreateDeviceInfoList returned {0}.", status.ToString());
+                string message = string.Format("Unable to retrieve FTDI device list. FT_CreateDeviceInfoList returned {0}.", status);
                 throw new ApplicationException(message);
             }
 
@@ -52,7 +52,7 @@ namespace Pma5110Keyfob.UsbCommunication
             status = FTD2XXNative.FT_GetDeviceInfoList(nodes, ref deviceCount);
             if (status != FTD2XXNative.FT_STATUS.FT_OK)
             {
-                string message = string.Format("Unable to retrieve FTDI device list. FT_GetDeviceInfoList returned {0}.", status.ToString());
+                string message = string.Format("Unable to retrieve FTDI device list. FT_GetDeviceInfoList returned {0}.", status);
                 throw new ApplicationException(message);
             }
 
